@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace ZeroToLua
@@ -251,8 +252,6 @@ namespace ZeroToLua
         {
             string curr;
             string arch = "errornoarchetypefound";
-            // The Substring(0,13) test below throws on any trimmed line shorter than 13 characters
-            // that isn't matched by an earlier branch.
             while (en.MoveNext() && en.Current.Trim() != "},")
             {
                 if (en.Current.Trim() == "LinkId =")
@@ -270,7 +269,7 @@ namespace ZeroToLua
                         return;
                     }
                 }
-                else if (en.Current.Trim().Substring(0,13) == "string Name =")
+                else if (en.Current.Trim().Length >= 15 && en.Current.Trim().Substring(0,13) == "string Name =")
                 {
                     curr = en.Current.Trim();
                     // Trims 32 leading and 2 trailing characters, which assumes a fixed prefix
@@ -288,8 +287,7 @@ namespace ZeroToLua
         }
 
         /// <summary>
-        /// Same as ReadArchetypeInstance, but it also reads Camera blocks. The length check here
-        /// guards the Substring that the archetype reader lacks.
+        /// Same as ReadArchetypeInstance, but it also reads Camera blocks.
         /// </summary>
         void ReadCog(IEnumerator<string> en)
         {
@@ -521,19 +519,19 @@ namespace ZeroToLua
 
                 string[] pos = buffer.Split(',');
 
-                double xb = Convert.ToDouble(pos[0]);
-                double yb = Convert.ToDouble(pos[1]);
+                double xb = Convert.ToDouble(pos[0], CultureInfo.InvariantCulture);
+                double yb = Convert.ToDouble(pos[1], CultureInfo.InvariantCulture);
                 // The sign flip happens before the swap, so the negated z becomes the second
                 // output component.
-                double zb = (Convert.ToDouble(pos[2]) * (-1.0f));
+                double zb = (Convert.ToDouble(pos[2], CultureInfo.InvariantCulture) * (-1.0f));
 
                 if(isRoom)
                 {
-                buffer = ((xb).ToString() + " + PosX, " + (zb).ToString() + " + PosY, " + (yb).ToString());
+                buffer = ((xb).ToString(CultureInfo.InvariantCulture) + " + PosX, " + (zb).ToString(CultureInfo.InvariantCulture) + " + PosY, " + (yb).ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                buffer = ((xb).ToString() + ", " + (zb).ToString() + ", " + (yb).ToString());
+                buffer = ((xb).ToString(CultureInfo.InvariantCulture) + ", " + (zb).ToString(CultureInfo.InvariantCulture) + ", " + (yb).ToString(CultureInfo.InvariantCulture));
                 }
 
                 result += buffer + "#";
@@ -545,13 +543,13 @@ namespace ZeroToLua
                 buffer = buffer.Substring(14, buffer.Length - 16);
                 string[] scale = buffer.Split(',');
 
-                double xc = Convert.ToDouble(scale[0]);
-                double yc = Convert.ToDouble(scale[1]);
-                double zc = Convert.ToDouble(scale[2]);
+                double xc = Convert.ToDouble(scale[0], CultureInfo.InvariantCulture);
+                double yc = Convert.ToDouble(scale[1], CultureInfo.InvariantCulture);
+                double zc = Convert.ToDouble(scale[2], CultureInfo.InvariantCulture);
 
                 // Scale is swapped the same way as position but not negated. For example, 1,2,3
                 // becomes 1, 3, 2.
-                buffer = (xc.ToString() + ", " + zc.ToString() + ", " + yc.ToString());
+                buffer = (xc.ToString(CultureInfo.InvariantCulture) + ", " + zc.ToString(CultureInfo.InvariantCulture) + ", " + yc.ToString(CultureInfo.InvariantCulture));
 
                 result += buffer + "#";
                 objectList[objectCount].scale = buffer;
@@ -562,10 +560,10 @@ namespace ZeroToLua
                 // The rotation line holds four components, read here as w, x, y, z into one..four.
                 buffer = buffer.Substring(17, buffer.Length - 19);
                 string[] rot = buffer.Split(',');
-                double one = Convert.ToDouble(rot[0]);
-                double two = Convert.ToDouble(rot[1]);
-                double three = Convert.ToDouble(rot[2]);
-                double four = Convert.ToDouble(rot[3]);
+                double one = Convert.ToDouble(rot[0], CultureInfo.InvariantCulture);
+                double two = Convert.ToDouble(rot[1], CultureInfo.InvariantCulture);
+                double three = Convert.ToDouble(rot[2], CultureInfo.InvariantCulture);
+                double four = Convert.ToDouble(rot[3], CultureInfo.InvariantCulture);
 
                 double sqw = one * one;
                 double sqi = two * two;
@@ -599,8 +597,8 @@ namespace ZeroToLua
 
                 // Output order is pitch, 0, heading. Bank is always written as 0, so any roll in
                 // the source is dropped.
-                result += ((pitch).ToString() + ", 0, " + (FinalHeading).ToString());
-                objectList[objectCount].rot = ((pitch).ToString() + ", 0, " + (FinalHeading).ToString());
+                result += ((pitch).ToString(CultureInfo.InvariantCulture) + ", 0, " + (FinalHeading).ToString(CultureInfo.InvariantCulture));
+                objectList[objectCount].rot = ((pitch).ToString(CultureInfo.InvariantCulture) + ", 0, " + (FinalHeading).ToString(CultureInfo.InvariantCulture));
                 en.MoveNext();
 
                 return result;
@@ -619,17 +617,17 @@ namespace ZeroToLua
 
                 string[] pos = buffer.Split(',');
 
-                double xb = Convert.ToDouble(pos[0]);
-                double yb = Convert.ToDouble(pos[1]);
-                double zb = Convert.ToDouble(pos[2]);
+                double xb = Convert.ToDouble(pos[0], CultureInfo.InvariantCulture);
+                double yb = Convert.ToDouble(pos[1], CultureInfo.InvariantCulture);
+                double zb = Convert.ToDouble(pos[2], CultureInfo.InvariantCulture);
 
                 if(isRoom)
                 {
-                buffer = ((xb).ToString() + " + PosX, " + (yb).ToString() + " + PosY, " + (zb).ToString());
+                buffer = ((xb).ToString(CultureInfo.InvariantCulture) + " + PosX, " + (yb).ToString(CultureInfo.InvariantCulture) + " + PosY, " + (zb).ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                buffer = ((xb).ToString() + ", " + (yb).ToString() + ", " + (zb).ToString());
+                buffer = ((xb).ToString(CultureInfo.InvariantCulture) + ", " + (yb).ToString(CultureInfo.InvariantCulture) + ", " + (zb).ToString(CultureInfo.InvariantCulture));
                 }
 
                 result += buffer + "#";
@@ -649,11 +647,11 @@ namespace ZeroToLua
                 string[] rot = buffer.Split(',');
                 // Without the axis fix, each angle is 2·asin of one quaternion component, and the
                 // fourth component is ignored. A component of 0.5 gives 2·(π/6) ≈ 1.047 radians.
-                double xRot = Math.Asin(Convert.ToDouble(rot[0]) ) * 2;
-                double yRot = Math.Asin(Convert.ToDouble(rot[1])) * 2;
-                double zRot = Math.Asin(Convert.ToDouble(rot[2])) * 2;
+                double xRot = Math.Asin(Convert.ToDouble(rot[0], CultureInfo.InvariantCulture) ) * 2;
+                double yRot = Math.Asin(Convert.ToDouble(rot[1], CultureInfo.InvariantCulture)) * 2;
+                double zRot = Math.Asin(Convert.ToDouble(rot[2], CultureInfo.InvariantCulture)) * 2;
 
-                result += (buffer = (xRot).ToString() + ", " + (yRot).ToString() + ", " + (zRot).ToString());
+                result += (buffer = (xRot).ToString(CultureInfo.InvariantCulture) + ", " + (yRot).ToString(CultureInfo.InvariantCulture) + ", " + (zRot).ToString(CultureInfo.InvariantCulture));
                 objectList[objectCount].rot = buffer;
 
                 en.MoveNext();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Xunit;
 
@@ -7,9 +8,9 @@ namespace ZeroToLua.Tests
     public class ConverterTests
     {
         // One object in the Zero data layout that the readers expect. kind is "Cog" or
-        // "ArchetypeInstance"; a null archetype leaves out the name line.
+        // "ArchetypeInstance"; a null archetype leaves out the name line. tail goes last in the block.
         static string Obj(string kind, string name, string archetype, string pos = "1, 2, 3",
-            string scale = "1, 1, 1", string rot = "0, 0, 0, 1")
+            string scale = "1, 1, 1", string rot = "0, 0, 0, 1", string tail = "")
         {
             string t = "\t";
             string s = t + kind + " = \n" + t + "{\n";
@@ -28,16 +29,22 @@ namespace ZeroToLua.Tests
                 s += t + t + "Archetype = \n" + t + t + "{\n";
                 s += t + t + t + "string Name = \"5275aa4d802dd6dc:" + archetype + "\",\n" + t + t + "},\n";
             }
-            return s + t + "},\n";
+            return s + tail + t + "},\n";
         }
 
-        // Runs one conversion the way MainWindow.btnConvert_V2 does and returns the script.
+        // Runs one conversion the way MainWindow.btnConvert_V2 does, on a machine whose locale
+        // writes decimal commas, and returns the script.
         static string Convert(Action<Converter, string, string> job, bool fix, params string[] objects)
         {
             string input = Path.GetTempFileName();
             string output = Path.GetTempFileName();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
             try
             {
+                CultureInfo.CurrentCulture = comma;
                 File.WriteAllText(input, "Level = \n{\n" + string.Concat(objects) + "}\n");
                 Converter converter = new Converter();
                 converter.bFix = fix;
@@ -46,6 +53,7 @@ namespace ZeroToLua.Tests
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 File.Delete(input);
                 File.Delete(output);
             }
@@ -56,7 +64,7 @@ namespace ZeroToLua.Tests
         {
             string lua = Convert((c, i, o) => c.ConvertToLevel(i, o), false,
                 Obj("Cog", "Floor", "Rock", rot: "0.5, 0, 0, 0.866025"),
-                Obj("ArchetypeInstance", "Tree", "Oak", pos: "4, 5, 6"));
+                Obj("ArchetypeInstance", "Tree", "Oak", pos: "4.5, 5, 6", tail: "\t\tModel = \n\t\t{\n\t\t},\n"));
 
             Assert.StartsWith("--Created by Zero To LUA converter\n--Version: 3.3\n", lua);
             Assert.Contains("Objects.Floor0 = layer:AddPermObject(\"Floor\")\n", lua);
@@ -65,7 +73,7 @@ namespace ZeroToLua.Tests
             Assert.Contains("Msg.AddArchetype(Objects.Tree1, \"Oak\")\n", lua);
             Assert.Contains("world = Objects.Floor0:AddComp(Comp.World)\nworld:SetTransAll(1, 2, 3)\n"
                 + "world:SetScaleAll(1, 1, 1)\nworld:SetRotAll(1.0471975511965979, 0, 0)\n", lua);
-            Assert.Contains("world:SetTransAll(4, 5, 6)\n", lua);
+            Assert.Contains("world:SetTransAll(4.5, 5, 6)\n", lua);
             Assert.True(lua.IndexOf("Msg.AddArchetype") < lua.IndexOf("world:SetTransAll"));
             Assert.Contains("\n--local RM = Msg.GetRoomManager()\n--RM:RollCall()\n", lua);
         }
