@@ -77,6 +77,14 @@ namespace ZeroToLua
                 return;
             }
 
+            // Both names below drop the 11 characters of ".Level.data", so a shorter name can't be
+            // converted.
+            if (_fileName.Length < 11)
+            {
+                MessageBox.Show("Failed convertion! The file name is too short\n" + "File:\n" + input, "Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
             if ((string)item.Content == "Room")
             {
                 // Drops the last 11 characters of the input file name. For "Cave.zero.data" (14
