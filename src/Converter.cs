@@ -557,42 +557,42 @@ namespace ZeroToLua
                 en.MoveNext();
                 buffer = "";
                 buffer = en.Current.Trim();
-                // The rotation line holds four components, read here as w, x, y, z into one..four.
+                // The rotation line holds four components, read here as w, x, y, z.
                 buffer = buffer.Substring(17, buffer.Length - 19);
                 string[] rot = buffer.Split(',');
-                double one = Convert.ToDouble(rot[0], CultureInfo.InvariantCulture);
-                double two = Convert.ToDouble(rot[1], CultureInfo.InvariantCulture);
-                double three = Convert.ToDouble(rot[2], CultureInfo.InvariantCulture);
-                double four = Convert.ToDouble(rot[3], CultureInfo.InvariantCulture);
+                double w = Convert.ToDouble(rot[0], CultureInfo.InvariantCulture);
+                double x = Convert.ToDouble(rot[1], CultureInfo.InvariantCulture);
+                double y = Convert.ToDouble(rot[2], CultureInfo.InvariantCulture);
+                double z = Convert.ToDouble(rot[3], CultureInfo.InvariantCulture);
 
-                double sqw = one * one;
-                double sqi = two * two;
-                double sqj = three * three;
-                double sqk = four * four;
+                double sqw = w * w;
+                double sqx = x * x;
+                double sqy = y * y;
+                double sqz = z * z;
 
                 // The sum of squares, so this still works for a quaternion that isn't unit length.
-                double inverted = sqi + sqj + sqk + sqw;
-                double variable = two * three + four * one;
+                double lengthSquared = sqx + sqy + sqz + sqw;
+                double singularityTest = x * y + z * w;
 
                 double FinalHeading;
                 double pitch;
 
                 // Within 0.1% of a pole the general formula is unstable, so heading comes from
                 // atan2 alone and pitch is fixed at ±90 degrees.
-                if ( variable > 0.499 * inverted )
+                if ( singularityTest > 0.499 * lengthSquared )
                 {
-                    FinalHeading = 2.0 * Math.Atan2( two, one );
+                    FinalHeading = 2.0 * Math.Atan2( x, w );
                     pitch = Math.PI / 2.0;
                 }
-                else if ( variable < -0.499 * inverted )
+                else if ( singularityTest < -0.499 * lengthSquared )
                 {
-                    FinalHeading = -2.0 * Math.Atan2( two, one );
+                    FinalHeading = -2.0 * Math.Atan2( x, w );
                     pitch = -Math.PI / 2.0;
                 }
                 else
                 {
-                    FinalHeading = Math.Atan2( 2.0 * three * one - 2.0 * two * four, sqi - sqj - sqk + sqw ); 
-                    pitch = Math.Asin( 2.0 * variable / inverted );
+                    FinalHeading = Math.Atan2( 2.0 * y * w - 2.0 * x * z, sqx - sqy - sqz + sqw ); 
+                    pitch = Math.Asin( 2.0 * singularityTest / lengthSquared );
                 }
 
                 // Output order is pitch, 0, heading. Bank is always written as 0, so any roll in
